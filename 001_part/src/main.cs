@@ -124,7 +124,7 @@ namespace renbetec
 		static int do_demux(string target)
 		{
 			int rc;
-			ProcessStartInfo psi = new ProcessStartInfo(string.Format("\"{0}\\{1}\"",HOME, "BonTsDemuxCLI.exe"), string.Format("\"{0}\"", target));
+			ProcessStartInfo psi = new ProcessStartInfo(HOME + "BonTsDemuxCLI.exe", string.Format("\"{0}\"", target));
 			mi_Process = Process.Start(psi);
 			mi_Process.WaitForExit();
 			rc = mi_Process.ExitCode;

@@ -30,7 +30,7 @@ namespace invertcpf
 			if(!File.Exists(args[0]))
 				return 1;
 			
-			outname = string.Format("{0}\\{1}{2}",Path.GetDirectoryName(args[0]),Path.GetFileNameWithoutExtension(args[0]),"_inv.cpf");
+			outname = Path.Combine(Path.GetDirectoryName(args[0]),Path.GetFileNameWithoutExtension(args[0])+"_inv.cpf");
 
 			if(File.Exists(outname))
 			{
