@@ -6,10 +6,10 @@ all: bin/renbetec.exe bin/invertcpf.exe $(TOOLS:%=bin/%.exe) bin/libPowrprof.so
 bin:
 	mkdir -p bin
 
-bin/renbetec.exe: 001_part/src/main.cs | bin
+bin/renbetec.exe: src/renbetec/main.cs | bin
 	mcs -out:$@ $<
 
-bin/invertcpf.exe: 002_invertcpf/src/invertcpf/Program.cs | bin
+bin/invertcpf.exe: src/invertcpf/Program.cs | bin
 	mcs -out:$@ $<
 
 $(TOOLS:%=bin/%.exe): stubs/tools.cs | bin
