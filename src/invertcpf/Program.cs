@@ -105,17 +105,17 @@ namespace invertcpf
 					if (Ranges[0].start > 0)
 					{
 						writestring(string.Format("<CutElements refVideoFile=\"0\" StartPosition=\"{0}\" EndPosition=\"{1}\">\n", 0,Ranges[0].start), fs);
-						writestring(string.Format("<CurrentFiles refVideoFiles=\"0\" /> <cutAudioFiles refAudioFile=\"1\" /></CutElements>\n", new object[] { }), fs);
+						writestring("<CurrentFiles refVideoFiles=\"0\" /> <cutAudioFiles refAudioFile=\"1\" /></CutElements>\n", fs);
 					}
 				}
 				else
 				{
 					writestring(string.Format("<CutElements refVideoFile=\"0\" StartPosition=\"{0}\" EndPosition=\"{1}\">\n", Ranges[i - 1].end,Ranges[i].start), fs);
-					writestring(string.Format("<CurrentFiles refVideoFiles=\"0\" /> <cutAudioFiles refAudioFile=\"1\" /></CutElements>\n", new object[] { }), fs);
+					writestring("<CurrentFiles refVideoFiles=\"0\" /> <cutAudioFiles refAudioFile=\"1\" /></CutElements>\n", fs);
 				}
 			}
 			writestring(string.Format("<CutElements refVideoFile=\"0\" StartPosition=\"{0}\" EndPosition=\"{1}\">\n", Ranges[i-1].end,int.MaxValue), fs);
-			writestring(string.Format("<CurrentFiles refVideoFiles=\"0\" /> <cutAudioFiles refAudioFile=\"1\" /></CutElements>\n", new object[] { }), fs);
+			writestring("<CurrentFiles refVideoFiles=\"0\" /> <cutAudioFiles refAudioFile=\"1\" /></CutElements>\n", fs);
 			
 			writestring("</StateData>\n", fs);
 
